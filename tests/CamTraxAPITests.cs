@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using CamTraxAPIWrapper;
 using Xunit;
 
 namespace CamTraxAPIWrapper.Tests
