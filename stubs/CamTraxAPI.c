@@ -54,6 +54,8 @@ static object_t *object(void *handle, int index)
     return handle == &scene && scene.open && index >= 0 && index < scene.count ? &scene.objects[index] : NULL;
 }
 
+static int loaded(int image) { return image >= 0 && image < scene.images; }
+
 /* Lines other than "camera" and "object" lines, such as blank lines and # comments, are skipped. */
 uint32_t CTOpenHandleAndLoad(const uint16_t *fileName, void **handle)
 {
@@ -169,7 +171,7 @@ int CTImageLoadImageBuffer(void *handle, const uint32_t *buffer, int width, int 
 
 int CTImageSetOverlayImage(void *handle, int index)
 {
-    if (index < 0 || index >= scene.images) return 0;
+    if (!loaded(index)) return 0;
     say("engine: overlay shows image %d\n", index);
     return 1;
 }
@@ -184,7 +186,7 @@ void CTImageSetOverlayBuffer(void *handle, const uint32_t *buffer)
 int CTImageSetControllerImage(void *handle, int controller, int imageIndex, float scale, int scaleToController,
                               int rotate)
 {
-    if (!object(handle, controller) || imageIndex < 0 || imageIndex >= scene.images) return 0;
+    if (!object(handle, controller) || !loaded(imageIndex)) return 0;
     say("engine: image %d drawn on object %d, scale %g%s%s\n", imageIndex, controller, scale,
         scaleToController ? ", scaled to the object" : "", rotate ? ", turned with it" : "");
     return 1;
