@@ -70,11 +70,14 @@ namespace CamTraxAPIWrapper
 
         #region "Connect and Settings Management"
         /// <summary>
-        /// The handle is written by the native call through out, so a failed connect may still
-        /// overwrite any previous handle; check the returned code against CAMTRAX_OK before using
+        /// An open handle is closed first, leaving the server running; the new handle is written by
+        /// the native call through out, so check the returned code against CAMTRAX_OK before using
         /// the wrapper.
         /// </summary>
         public CamTraxErrorCodes ConnectToCamTrax(string FileName){
+            if(IsCamSpaceActive){
+                CloseHandle(false);
+            }
             return (CamTraxErrorCodes)CTOpenHandleAndLoad(FileName, out m_handle);
         }
 

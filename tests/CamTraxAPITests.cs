@@ -38,6 +38,7 @@ namespace CamTraxAPIWrapper.Tests
         public void ConnectsAndDisconnects()
         {
             Connect();
+            Connect(); // a second connect closes the open handle first
             Assert.True(api.IsCamSpaceActive);
             Assert.True(api.IsActive());
 
