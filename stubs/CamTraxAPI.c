@@ -61,9 +61,10 @@ uint32_t CTOpenHandleAndLoad(const uint16_t *fileName, void **handle)
 {
     char line[512];
     int camera = 0;
-    FILE *file = scene.open ? NULL : open_utf16(fileName);
+    FILE *file;
     *handle = NULL;
     if (scene.open) return 4; /* one session at a time: the camera stays held until its handle is closed */
+    file = open_utf16(fileName);
     memset(&scene, 0, sizeof scene);
     if (!file) return 1;
     while (fgets(line, sizeof line, file)) {
