@@ -17,10 +17,10 @@ namespace CamTraxAPIWrapper
         /// </summary>
         private static volatile CamTraxAPI m_instance = null;
 
-        private IntPtr m_handle = new IntPtr(0);
+        private IntPtr m_handle = IntPtr.Zero;
         
         private CamTraxAPI() {
-            m_handle = new IntPtr(0);
+            m_handle = IntPtr.Zero;
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace CamTraxAPIWrapper
         /// passes false for shutdown.
         /// </summary>
         ~CamTraxAPI(){
-            if(m_handle != new IntPtr(0)){
+            if(m_handle != IntPtr.Zero){
                 CloseHandle(false);
             }
         }
@@ -38,7 +38,7 @@ namespace CamTraxAPIWrapper
         /// with errMessage instead of passing a dead handle.
         /// </summary>
         public bool IsCamSpaceActive { 
-            get { return m_handle != new IntPtr(0); }
+            get { return m_handle != IntPtr.Zero; }
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace CamTraxAPIWrapper
         /// </summary>
         public void CloseHandle(bool shutdownServer){
             CTCloseHandle(m_handle, shutdownServer);
-            m_handle = new IntPtr(0);
+            m_handle = IntPtr.Zero;
         }
 
         // singleton
