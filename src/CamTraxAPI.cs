@@ -10,7 +10,7 @@ namespace CamTraxAPIWrapper
     public class CamTraxAPI
     {
         private const string errMessage = "CamSpace is not initialized! You must first call ConnectToCamTrax(filename) before using CamSpace.";
-        #region "Singleton Implementation:
+        #region "Singleton Implementation"
 
         /// <summary>
         /// Volatile so the double-checked read in Instance cannot see a partly constructed object.
